@@ -24,23 +24,11 @@ public static class Commands
             case ("wait", 1):
                 Engine.Run(numbers[0]);
                 break;
-            case ("left", 1):
-                Hold(KeyCode.LeftArrow, numbers[0]);
+            case ("left" or "right" or "up" or "down", 1):
+                Hold(Enum.Parse<KeyCode>(words[0] + "Arrow", true), numbers[0]);
                 break;
-            case ("right", 1):
-                Hold(KeyCode.RightArrow, numbers[0]);
-                break;
-            case ("up", 1):
-                Hold(KeyCode.UpArrow, numbers[0]);
-                break;
-            case ("down", 1):
-                Hold(KeyCode.DownArrow, numbers[0]);
-                break;
-            case ("space", 0):
-                Hold(KeyCode.Space, 0f);
-                break;
-            case ("escape", 0):
-                Hold(KeyCode.Escape, 0f);
+            case ("space" or "escape", 0):
+                Hold(Enum.Parse<KeyCode>(words[0], true), 0f);
                 break;
             case ("touch", 0):
                 Input.touchCount = 1;

@@ -161,7 +161,7 @@ namespace UnityEngine
 
         public int childCount => children.Count;
 
-        public Transform GetChild(int index) => index >= 0 && index < children.Count ? children[index] : throw new InvalidOperationException("Transform child out of bounds");
+        public Transform GetChild(int index) => children[index];
 
         public Transform Find(string n) => children.FirstOrDefault(c => c.gameObject.name == n);
 
@@ -176,16 +176,9 @@ namespace UnityEngine
         }
     }
 
-    public struct Vector3
+    public struct Vector3(float x, float y, float z)
     {
-        public float x, y, z;
-
-        public Vector3(float x, float y, float z)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-        }
+        public float x = x, y = y, z = z;
 
         public static Vector3 one => new Vector3(1f, 1f, 1f);
 
@@ -198,7 +191,6 @@ namespace UnityEngine
         public static bool operator !=(Vector3 a, Vector3 b) => !(a == b);
         public override bool Equals(object other) => other is Vector3 v && this == v;
         public override int GetHashCode() => (x, y, z).GetHashCode();
-        public override string ToString() => $"({x:0.00}, {y:0.00}, {z:0.00})";
 
         public static float Distance(Vector3 a, Vector3 b)
         {
@@ -209,18 +201,10 @@ namespace UnityEngine
         public static Vector3 Lerp(Vector3 a, Vector3 b, float t) => a + (b - a) * Math.Clamp(t, 0f, 1f);
     }
 
-    public struct Quaternion
+    public struct Quaternion(float x, float y, float z, float w)
     {
         internal const double Degrees = 180 / Math.PI;
-        public float x, y, z, w;
-
-        public Quaternion(float x, float y, float z, float w)
-        {
-            this.x = x;
-            this.y = y;
-            this.z = z;
-            this.w = w;
-        }
+        public float x = x, y = y, z = z, w = w;
 
         public static Quaternion identity => new Quaternion(0f, 0f, 0f, 1f);
 
@@ -270,30 +254,14 @@ namespace UnityEngine
         }
     }
 
-    public struct Color
+    public struct Color(float r, float g, float b, float a)
     {
-        public float r, g, b, a;
-
-        public Color(float r, float g, float b, float a)
-        {
-            this.r = r;
-            this.g = g;
-            this.b = b;
-            this.a = a;
-        }
+        public float r = r, g = g, b = b, a = a;
     }
 
-    public struct Rect
+    public struct Rect(float x, float y, float width, float height)
     {
-        public float x, y, width, height;
-
-        public Rect(float x, float y, float width, float height)
-        {
-            this.x = x;
-            this.y = y;
-            this.width = width;
-            this.height = height;
-        }
+        public float x = x, y = y, width = width, height = height;
     }
 
     [AttributeUsage(AttributeTargets.Field)]
@@ -321,12 +289,9 @@ namespace UnityEngine
         // True on the frame the key is let go
         public static bool GetKeyUp(KeyCode key) => letGo.Contains(key);
 
-        public static float GetAxis(string axisName) => axisName switch
-        {
-            "Horizontal" => Axis(KeyCode.LeftArrow, KeyCode.RightArrow),
-            "Vertical" => Axis(KeyCode.DownArrow, KeyCode.UpArrow),
-            _ => throw new ArgumentException("Input Axis " + axisName + " is not setup"),
-        };
+        // "Horizontal" from the left and right arrows, "Vertical" from the down and up arrows
+        public static float GetAxis(string axisName) =>
+            axisName == "Horizontal" ? Axis(KeyCode.LeftArrow, KeyCode.RightArrow) : Axis(KeyCode.DownArrow, KeyCode.UpArrow);
 
         static float Axis(KeyCode negative, KeyCode positive) => (GetKey(positive) ? 1f : 0f) - (GetKey(negative) ? 1f : 0f);
 
