@@ -74,10 +74,7 @@ public static class Commands
     // The maze cell (column, row) of the player and of each ghost, and the lives left
     static void Look(GameManager game)
     {
-        var cells = game.ghosts.Select(g => g.transform).Prepend(game.player.transform).Select(t => t.gameObject.name + " " + Cell(game, t.position));
+        var cells = game.ghosts.Select(g => g.transform).Prepend(game.player.transform).Select(t => t.gameObject.name + " " + Scenes.Cell(game, t.position));
         Console.WriteLine(string.Join(", ", cells) + ", lives " + game.livesPanel.transform.childCount);
     }
-
-    public static (int column, int row) Cell(GameManager game, Vector3 position) =>
-        ((int)Math.Round((position.x - game.GRID_LEFT) / game.GRID_CELL_WIDTH), (int)Math.Round((game.GRID_TOP - position.z) / game.GRID_CELL_HEIGHT));
 }

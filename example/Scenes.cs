@@ -58,7 +58,11 @@ public static class Scenes
         box.isTrigger = true;
     }
 
-    public static Vector3 Cell(GameManager gm, int column, int row) => new Vector3(gm.GRID_LEFT + column * gm.GRID_CELL_WIDTH, 0f, gm.GRID_TOP - row * gm.GRID_CELL_HEIGHT);
+    // The middle of a maze cell, and the cell a point is in
+    public static Vector3 At(GameManager gm, int column, int row) => new Vector3(gm.GRID_LEFT + column * gm.GRID_CELL_WIDTH, 0f, gm.GRID_TOP - row * gm.GRID_CELL_HEIGHT);
+
+    public static (int column, int row) Cell(GameManager gm, Vector3 position) =>
+        ((int)System.Math.Round((position.x - gm.GRID_LEFT) / gm.GRID_CELL_WIDTH), (int)System.Math.Round((gm.GRID_TOP - position.z) / gm.GRID_CELL_HEIGHT));
 
     static void AddCamera() => Make("Main Camera").AddComponent<Camera>().gameObject.AddComponent<CameraAspectManager>();
 
@@ -137,7 +141,7 @@ public static class Scenes
             {
                 if (gm.navGrid[row, column] == -1)
                 {
-                    var wall = Make("Wall", Cell(gm, column, row), gm.walls).AddComponent<BoxCollider>();
+                    var wall = Make("Wall", At(gm, column, row), gm.walls).AddComponent<BoxCollider>();
                     wall.center = new Vector3(0f, 1f, 0f);
                     wall.size = new Vector3(gm.GRID_CELL_WIDTH, 2f, gm.GRID_CELL_HEIGHT);
                 }
@@ -146,10 +150,10 @@ public static class Scenes
         var up = new Vector3(0f, 1f, 0f);
         var cell = new Vector3(gm.GRID_CELL_WIDTH, 2f, gm.GRID_CELL_HEIGHT);
         var halfCell = new Vector3(gm.GRID_CELL_WIDTH / 2, 0f, 0f);
-        Trigger("TunnelLeft", Cell(gm, 0, 9) + up - halfCell, cell, gm.walls);
-        Trigger("TunnelRight", Cell(gm, 16, 9) + up + halfCell, cell, gm.walls);
-        Trigger("TunnelSlow", Cell(gm, 1, 9) + up, new Vector3(3 * gm.GRID_CELL_WIDTH, 2f, gm.GRID_CELL_HEIGHT), gm.walls);
-        Trigger("TunnelSlow", Cell(gm, 15, 9) + up, new Vector3(3 * gm.GRID_CELL_WIDTH, 2f, gm.GRID_CELL_HEIGHT), gm.walls);
+        Trigger("TunnelLeft", At(gm, 0, 9) + up - halfCell, cell, gm.walls);
+        Trigger("TunnelRight", At(gm, 16, 9) + up + halfCell, cell, gm.walls);
+        Trigger("TunnelSlow", At(gm, 1, 9) + up, new Vector3(3 * gm.GRID_CELL_WIDTH, 2f, gm.GRID_CELL_HEIGHT), gm.walls);
+        Trigger("TunnelSlow", At(gm, 15, 9) + up, new Vector3(3 * gm.GRID_CELL_WIDTH, 2f, gm.GRID_CELL_HEIGHT), gm.walls);
 
         // What is laid and shown during play
         gm.pillsContainer = Make("Pills").transform;
@@ -178,7 +182,7 @@ public static class Scenes
         }
 
         // HaCQMan starts below the ghost house, facing right
-        var player = Make("HaCQMan", Cell(gm, 8, 15), null, "Player");
+        var player = Make("HaCQMan", At(gm, 8, 15), null, "Player");
         player.transform.rotation = Quaternion.Euler(0f, 270f, 0f);
         gm.player = player.AddComponent<PlayerController>();
         gm.player.speed = 4.5f;

@@ -59,9 +59,9 @@ public abstract class Playing : IDisposable
         Engine.Frame();
     }
 
-    protected static (int column, int row) Cell(GameManager gm, Component c) => Commands.Cell(gm, c.transform.position);
+    protected static (int column, int row) Cell(GameManager gm, Component c) => Scenes.Cell(gm, c.transform.position);
 
-    protected static Vector3 At(GameManager gm, int column, int row) => Scenes.Cell(gm, column, row);
+    protected static Vector3 At(GameManager gm, int column, int row) => Scenes.At(gm, column, row);
 
     protected static int Score(GameManager gm) => (int)Get(gm, "score");
 

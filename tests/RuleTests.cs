@@ -20,7 +20,7 @@ public class RuleTests : Playing
         Set(ghost, "currentMode", mode);
         Set(ghost, "mustReverse", reverse);
         ghost.curDirection = heading;
-        return Commands.Cell(gm, (Vector3)Call(ghost, "DecideDirection", target));
+        return Scenes.Cell(gm, (Vector3)Call(ghost, "DecideDirection", target));
     }
 
     void PlayerAt(int column, int row, float facing)
@@ -86,7 +86,7 @@ public class RuleTests : Playing
         Set(player, "curDirection", heading);
         Set(player, "stationary", false);
         bool turned = (bool)Call(player, "GetNextTarget");
-        return (turned, Commands.Cell(gm, (Vector3)Get(player, "targetPos")), (bool)Get(player, "stationary"));
+        return (turned, Scenes.Cell(gm, (Vector3)Get(player, "targetPos")), (bool)Get(player, "stationary"));
     }
 
     [Fact]
