@@ -674,7 +674,8 @@ namespace UnityEngine
         {
             frame++;
             Time.Advance();
-            for (var fresh = Scripts().Where(b => !b.started).ToList(); fresh.Count > 0; fresh = Scripts().Where(b => !b.started).ToList())
+            List<MonoBehaviour> fresh;
+            while ((fresh = Scripts().Where(b => !b.started).ToList()).Count > 0)
             {
                 foreach (var script in fresh)
                 {
@@ -699,12 +700,9 @@ namespace UnityEngine
                 animator.Tick();
             }
             Contacts();
-            foreach (var late in timed.Where(d => d.at <= Time.time).ToArray())
-            {
-                timed.Remove(late);
-                dying.Add(late.obj);
-            }
-            dying.ToArray().ToList().ForEach(Kill);
+            dying.AddRange(timed.Where(d => d.at <= Time.time).Select(d => d.obj));
+            timed.RemoveAll(d => d.at <= Time.time);
+            dying.ForEach(Kill);
             dying.Clear();
             Input.EndFrame();
             if (nextScene != null)
