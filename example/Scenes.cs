@@ -152,8 +152,9 @@ public static class Scenes
         var halfCell = new Vector3(gm.GRID_CELL_WIDTH / 2, 0f, 0f);
         Trigger("TunnelLeft", At(gm, 0, 9) + up - halfCell, cell, gm.walls);
         Trigger("TunnelRight", At(gm, 16, 9) + up + halfCell, cell, gm.walls);
-        Trigger("TunnelSlow", At(gm, 1, 9) + up, new Vector3(3 * gm.GRID_CELL_WIDTH, 2f, gm.GRID_CELL_HEIGHT), gm.walls);
-        Trigger("TunnelSlow", At(gm, 15, 9) + up, new Vector3(3 * gm.GRID_CELL_WIDTH, 2f, gm.GRID_CELL_HEIGHT), gm.walls);
+        var threeCells = new Vector3(3 * gm.GRID_CELL_WIDTH, 2f, gm.GRID_CELL_HEIGHT);
+        Trigger("TunnelSlow", At(gm, 1, 9) + up, threeCells, gm.walls);
+        Trigger("TunnelSlow", At(gm, 15, 9) + up, threeCells, gm.walls);
 
         // What is laid and shown during play
         gm.pillsContainer = Make("Pills").transform;

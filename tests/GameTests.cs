@@ -210,7 +210,7 @@ public class GameTests : Playing
         Eat(gm, GameObject.FindWithTag("HCQ"));
         Assert.Equal(score + 20, Score(gm));
         Assert.All(ghosts, g => Assert.Equal("Frightented", Mode(g)));
-        Assert.All(ghosts, g => Assert.Same(g.scaredMaterial, g.transform.Find("GhostGraphics").GetComponent<SkinnedMeshRenderer>().material));
+        Assert.All(ghosts, g => Assert.Same(g.scaredMaterial, Look(g)));
         Assert.Equal(speeds.Select(s => s * 0.8f), ghosts.Select(g => g.speed));
 
         // Each ghost caught in a row is worth twice the one before
@@ -237,8 +237,10 @@ public class GameTests : Playing
         Assert.Equal("Frightented", Mode(ghosts[0]));
         float fear = (float)Get(ghosts[0], "timeInFrightened");
         Assert.InRange(Until(() => Mode(ghosts[0]) == "Chase", fear + 1f), fear - 0.1f, fear + 0.1f);
-        Assert.NotSame(ghosts[0].scaredMaterial, ghosts[0].transform.Find("GhostGraphics").GetComponent<SkinnedMeshRenderer>().material);
+        Assert.NotSame(ghosts[0].scaredMaterial, Look(ghosts[0]));
     }
+
+    static Material Look(GhostController ghost) => ghost.transform.Find("GhostGraphics").GetComponent<SkinnedMeshRenderer>().material;
 
     [Fact]
     public void CaughtPlayerLosesALifeAndTheLastEndsTheGame()
