@@ -128,7 +128,8 @@ public static class Scenes
         gm.livesPanel = Make("LivesPanel");
         gm.lifeIcon = Make("Life", default, null, "Untagged", true);
         gm.lifeIcon.AddComponent<Image>();
-        for (int i = 0; i < 3; i++)
+        // The spare lives: with the one in play, three a game
+        for (int i = 0; i < 2; i++)
         {
             Make("Life", default, gm.livesPanel.transform).AddComponent<Image>();
         }

@@ -142,6 +142,7 @@ public class GameTests : Playing
         int laid = GameObject.FindGameObjectsWithTag("Virus").Length + 1;
         Eat(gm, GameObject.FindGameObjectsWithTag("Virus"));
         Until(() => gm.announcementText.text == "Level 002", 4f);
+        Assert.Equal(2, gm.livesPanel.transform.childCount);
         Assert.Equal(laid, GameObject.FindGameObjectsWithTag("Virus").Length);
         Assert.Equal(8, GameObject.FindGameObjectsWithTag("HCQ").Length);
     }

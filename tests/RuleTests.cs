@@ -40,6 +40,7 @@ public class RuleTests : Playing
         Assert.Equal((8, 8), Next(ghost, 8, 7, 8, "Eaten", At(gm, 8, 8)));
         Assert.Equal((7, 7), Next(ghost, 8, 7, 8, "Chase", At(gm, 8, 8)));
         Assert.Equal((8, 7), Next(ghost, 8, 8, 2, "InHouse", At(gm, 8, 7)));
+        Assert.Equal(0, (int)ghost.transform.eulerAngles.y);
         Assert.Equal((9, 8), Next(ghost, 8, 8, 2, "Chase", At(gm, 8, 7)));
     }
 

@@ -243,9 +243,9 @@ public class GameManager : MonoBehaviour
                 {
                     ghost.CommenceToStart();
                 }
-            }
 
-            Destroy(livesPanel.transform.GetChild(0).gameObject);
+                Destroy(livesPanel.transform.GetChild(0).gameObject);
+            }
 
             timeToNextBonus = timeBetweenBonuses;
             if (currentBonus != null)

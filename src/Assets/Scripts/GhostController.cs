@@ -305,6 +305,7 @@ public class GhostController : MonoBehaviour
 
             // Moving up
             curDirection = 1;
+            transform.eulerAngles = new Vector3(0f, 0f, 0f);
         }
 
         return new Vector3(gridLeft + (newX * cellWidth), 0, gridTop - (newY * cellHeight));
