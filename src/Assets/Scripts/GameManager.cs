@@ -153,8 +153,7 @@ public class GameManager : MonoBehaviour
 
     private void PopulatePills()
     {
-        Vector3 currentGridCoords = Vector3.one;
-        currentGridCoords = new Vector3(-27.2f, 1, 27.51f);
+        Vector3 currentGridCoords = new Vector3(-27.2f, 1, 27.51f);
         Instantiate(hcqPrefab, currentGridCoords, Quaternion.identity, pillsContainer);
         currentGridCoords = new Vector3(27.2f, 1, 27.51f);
         Instantiate(hcqPrefab, currentGridCoords, Quaternion.identity, pillsContainer);
@@ -163,20 +162,19 @@ public class GameManager : MonoBehaviour
         currentGridCoords = new Vector3(27.2f, 1, -18.56f);
         Instantiate(hcqPrefab, currentGridCoords, Quaternion.identity, pillsContainer);
 
-        float row = GRID_LEFT;
         currentGridCoords = Vector3.one;
         Collider[] cols = new Collider[1];
         virusCount = 0;
-        for (; row < 28f; row += GRID_CELL_WIDTH)
+        for (float x = GRID_LEFT; x < 28f; x += GRID_CELL_WIDTH)
         {
-            for (float col = GRID_TOP; col > -33f; col -= GRID_CELL_HEIGHT)
+            for (float z = GRID_TOP; z > -33f; z -= GRID_CELL_HEIGHT)
             {
-                if (col > 12.5 || col < -11f || row < 17.5 && row > 16.5 || row > -17.5 && row < -16.5)
+                if (z > 12.5 || z < -11f || x < 17.5 && x > 16.5 || x > -17.5 && x < -16.5)
                 {
-                    if (row < -1f || row > 1f || col > 18f || col < -19f)
+                    if (x < -1f || x > 1f || z > 18f || z < -19f)
                     {
-                        currentGridCoords.x = row;
-                        currentGridCoords.z = col;
+                        currentGridCoords.x = x;
+                        currentGridCoords.z = z;
                         int colliderCount = Physics.OverlapSphereNonAlloc(currentGridCoords, 0.75f, cols);
                         int colCount = colliderCount;
                         for (int j = 0; j < colliderCount; j++)
