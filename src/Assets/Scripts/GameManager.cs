@@ -434,8 +434,8 @@ public class GameManager : MonoBehaviour
             GameObject bonusScoreTemp = Instantiate(ghostScorePrefab, bonus.transform.position, Quaternion.identity);
             SpriteRenderer spriteRender = bonusScoreTemp.GetComponentInChildren<SpriteRenderer>();
             spriteRender.sprite = scoreSprites[levelBonus];
-            Animator bouAnim = bonusScoreTemp.GetComponent<Animator>();
-            bouAnim.Play("GhostScore");
+            Animator scoreAnim = bonusScoreTemp.GetComponent<Animator>();
+            scoreAnim.Play("GhostScore");
             Destroy(bonusScoreTemp, 1.1f);
 
             Bonus bonusScript = bonus.GetComponent<Bonus>();

@@ -89,7 +89,7 @@ public class GhostController : MonoBehaviour
         float gridTop = gameManager.GRID_TOP;
         float cellWidth = gameManager.GRID_CELL_WIDTH;
         float cellHeight = gameManager.GRID_CELL_HEIGHT;
-        int[,] ng = gameManager.navGrid;
+        int[,] navGrid = gameManager.navGrid;
 
         int currentX, currentY;
         int newX, newY;
@@ -97,7 +97,7 @@ public class GhostController : MonoBehaviour
         currentX = (int)((currentPos.x - gridLeft + 0.001f) / cellWidth);
         currentY = (int)((gridTop - currentPos.z + 0.001f) / cellHeight);
 
-        int dirMask = ng[currentY, currentX];
+        int dirMask = navGrid[currentY, currentX];
 
         newX = currentX;
         newY = currentY;
