@@ -14,7 +14,7 @@ public class CameraAspectManager : MonoBehaviour
         // The window's aspect ratio
         int windowWidth = Screen.width;
         int windowHeight = Screen.height;
-        float windowAspect = (float)windowWidth / (float)windowHeight;
+        float windowAspect = (float)windowWidth / windowHeight;
         float forcedAspect = windowAspect / targetAspect;
 
         Camera camera = GetComponent<Camera>();

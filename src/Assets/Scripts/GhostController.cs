@@ -46,7 +46,7 @@ public class GhostController : MonoBehaviour
     private Vector3 currentPos, targetPos, ghostExitPos;
     private float moveT;
 
-    public GhostController.GHOST_AI aiType;
+    public GHOST_AI aiType;
 
     private float defaultSpeed;
     public float speed = 4f;
